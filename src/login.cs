@@ -1,0 +1,5 @@
+public class login
+{
+    public static int loginowner;
+    public static int loginid;
+}
