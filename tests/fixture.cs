@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -22,6 +23,7 @@ public static class fixture
 
     static fixture()
     {
+        CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         TcpListener l = new TcpListener(IPAddress.Loopback, 0);
         l.Start();
         url = "http://127.0.0.1:" + ((IPEndPoint)l.LocalEndpoint).Port;
