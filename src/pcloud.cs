@@ -162,8 +162,6 @@ public class pcloud : MonoBehaviour
     public int updatecalendar(p_calendar c, int owner) { return update("calendars", c, owner); }
     public int addtask(p_task t, int owner)
     {
-        if (running)
-            return -1;
         t.dtcreation = DateTime.Now;
         return add("tasks", t, owner, s => t.id = int.Parse(s));
     }

@@ -47,7 +47,6 @@ namespace UnityEngine
         public Vector2(float x, float y) { this.x = x; this.y = y; }
         public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0); }
         public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }
-        public override string ToString() { return string.Format(CultureInfo.InvariantCulture, "({0:0.00}, {1:0.00})", x, y); }
     }
 
     public struct Vector3
@@ -80,7 +79,7 @@ namespace UnityEngine
 
     public class Canvas : Behaviour { }
 
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+    public enum TouchPhase { Began, Moved }
     public struct Touch
     {
         public Vector2 position;
@@ -92,7 +91,7 @@ namespace UnityEngine
         public static int touchCount { get { return touches.Length; } }
     }
 
-    public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
+    public enum ScreenOrientation { Portrait = 1, LandscapeLeft = 3, LandscapeRight = 4 }
     public static class Screen
     {
         public static ScreenOrientation orientation = ScreenOrientation.LandscapeLeft;

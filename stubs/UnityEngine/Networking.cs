@@ -17,7 +17,7 @@ namespace UnityEngine.Networking
         public override bool isDone { get { return task.IsCompleted; } }
     }
 
-    public class UnityWebRequest : IDisposable
+    public class UnityWebRequest
     {
         public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
         static readonly HttpClient client = new HttpClient();
@@ -58,7 +58,5 @@ namespace UnityEngine.Networking
                 error = "Cannot connect to destination host: " + e.Message;
             }
         }
-
-        public void Dispose() { request.Dispose(); }
     }
 }

@@ -43,7 +43,7 @@ namespace UnityEngine
         // Copies the object with its children and components; references inside the copy point at the copy.
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
-            GameObject src = original is Component oc ? oc.gameObject : original as GameObject;
+            GameObject src = original as GameObject;
             Dictionary<object, object> map = new Dictionary<object, object>();
             GameObject copy = cloneobjects(src, map);
             copy.name = src.name + "(Clone)";
@@ -51,7 +51,7 @@ namespace UnityEngine
                 if (kv.Key is Component c && !(c is Transform)) copyfields(c, (Component)kv.Value, map);
             copy.transform.SetParent(parent);
             if (copy.activeInHierarchy) copy.enabletree();
-            return original is GameObject ? copy as T : (T)map[original];
+            return copy as T;
         }
 
         static GameObject cloneobjects(GameObject src, Dictionary<object, object> map)
