@@ -54,7 +54,6 @@ public class planning
     void editevent(int d)
     {
         cell(d).onclick();
-        messages();
         SceneManager.GetActiveScene().allobjects().First(g => g.activeInHierarchy && g.GetComponent<messref>() != null && g.GetComponent<messref>().showid < 0).GetComponent<messref>().edit();
     }
 
