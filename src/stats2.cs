@@ -284,13 +284,14 @@ public class stats2 : MonoBehaviour
         List<double> _bigtotaltva = new List<double>();
         if (type.value == (int)stattypes.journal)
         {
+            if (enddate == DateTime.MaxValue) enddate = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 23, 59, 59);
             DateTime startcountdate = new DateTime(startdate.Year,startdate.Month,startdate.Day,0,0,0);
             DateTime endcountdate = new DateTime(startdate.Year, startdate.Month, startdate.Day, 23, 59, 59);
             for (int j = 0; j < cloud.p_shows.Count; j++)
             {
                 if (showfilter.text.Length == 0 || cloud.p_shows[j].showname.IndexOf(showfilter.text, StringComparison.OrdinalIgnoreCase) >= 0)
                 {
-                    if (roomfilter.text.Length == 0 || cloud.p_rooms[cloud.getroomposfromid(cloud.p_shows[j].room)].shortname.IndexOf(roomfilter.text, StringComparison.OrdinalIgnoreCase) >= 0)
+                    if (roomfilter.text.Length == 0 || cloud.getshortroomname(cloud.p_shows[j].room).IndexOf(roomfilter.text, StringComparison.OrdinalIgnoreCase) >= 0)
                     {
                         filteredshowids.Add(cloud.p_shows[j].id);
                         showposs.Add(cloud.getshowposfromid(cloud.p_shows[j].id));
@@ -330,6 +331,12 @@ public class stats2 : MonoBehaviour
             {
                 int bigtotaln=0;
                 double bigtotalmttc=0;
+                if (startdate == DateTime.MinValue)
+                {
+                    startcountdate = enddate.Date;
+                    for (int jres = 0; jres < cloud.p_reserves.Count; jres++) if (cloud.p_reserves[jres].date < startcountdate) startcountdate = cloud.p_reserves[jres].date.Date;
+                    endcountdate = startcountdate + new TimeSpan(23, 59, 59);
+                }
                 while(startcountdate<enddate)
                 {
                     int countthisday = 0;
@@ -337,11 +344,16 @@ public class stats2 : MonoBehaviour
                     List<int> reservesposthisday = new List<int>();
                     List<uint> totalnbs = new List<uint>();
                     List<double> totalamounts = new List<double>();
-                    for (int c = 0; c < 3; c++)
+                    string[] catands = new string[0];
+                    for (int c = 0; c < showposs.Count; c++)
+                    {
+                        string[] showcatands = reservelist.getcapacity(cloud, cloud.p_shows[showposs[c]].id).Split(';');
+                        if (showcatands.Length > catands.Length) catands = showcatands;
+                    }
+                    for (int c = 0; c < catands.Length; c++)
                     {
                         totalamounts.Add(0.0); totalnbs.Add(0);
                     }
-                    string[] catands = reservelist.getcapacity(cloud, cloud.p_shows[0].id).Split(';');
                     for (int jres = 0;jres<cloud.p_reserves.Count;jres++)
                     {
                         if (cloud.p_reserves[jres].date >= startcountdate && cloud.p_reserves[jres].date <= endcountdate)
@@ -353,7 +365,7 @@ public class stats2 : MonoBehaviour
                     if (reservesposthisday.Count > 0)
                     showstatforthesereservesposs(ref x4, ref x5, out x3, out x2, out x1, out x0, reservesposthisday, ref totalnbs, ref totalamounts, catands);
                     totalmttcthisday += x2;
-                    countthisday += (int)totalnbs[0];
+                    for (int c = 0; c < totalnbs.Count; c++) countthisday += (int)totalnbs[c];
                     bigtotalmttc += totalmttcthisday;
                     bigtotaln += countthisday;
                     results.text +="\n<color=black>"+ startcountdate.ToString("D");
@@ -381,7 +393,7 @@ public class stats2 : MonoBehaviour
             {
                 if (showfilter.text.Length == 0 || cloud.p_shows[j].showname.IndexOf(showfilter.text, StringComparison.OrdinalIgnoreCase) >= 0)
                 {
-                    if (roomfilter.text.Length == 0 || cloud.p_rooms[cloud.getroomposfromid(cloud.p_shows[j].room)].shortname.IndexOf(roomfilter.text, StringComparison.OrdinalIgnoreCase) >= 0)
+                    if (roomfilter.text.Length == 0 || cloud.getshortroomname(cloud.p_shows[j].room).IndexOf(roomfilter.text, StringComparison.OrdinalIgnoreCase) >= 0)
                     {
                         filteredshowids.Add(cloud.p_shows[j].id);
                         showposs.Add(cloud.getshowposfromid(cloud.p_shows[j].id));
@@ -748,7 +760,7 @@ public class stats2 : MonoBehaviour
                         bigtotalafacturer += afacturerpartage50;
                         bigtotalht += _totalht;
                         bigtotalttc += c_totalttc;
-                        bigtotalnbplaces += (int)totalnbs[0];
+                        for (int c = 0; c < totalnbs.Count; c++) bigtotalnbplaces += (int)totalnbs[c];
                     }
                 }
             }
@@ -932,7 +944,7 @@ public class stats2 : MonoBehaviour
         double totalntva = 0; double totaltva0 = 0;
         for (int tpos = 0; tpos < tvasperdistinct.Count; tpos++)
         {
-            if (totaltvaperdistinct[tpos] > 0)
+            if (totalttvaperdistinct[tpos] > 0)
             {
                 totalttc += totalttvaperdistinct[tpos];
                 double tvaprix = totalttvaperdistinct[tpos] / (1.0 + tvasperdistinct[tpos] / 100);
@@ -1012,7 +1024,7 @@ public class stats2 : MonoBehaviour
     }
     string fullshowname(int pos)
     {
-        return cloud.p_shows[pos].showname + " " + getroominfos(cloud.p_rooms[cloud.getroomposfromid(cloud.p_shows[pos].room)]) + " " + cloud.p_shows[pos].dt.ToString(new CultureInfo("fr-FR"));
+        return cloud.p_shows[pos].showname + " " + cloud.getshortroomname(cloud.p_shows[pos].room) + " " + cloud.p_shows[pos].dt.ToString(new CultureInfo("fr-FR"));
     }
     string getroominfos(pcloud.p_room R)
     {

@@ -585,7 +585,7 @@ public class theplaning : MonoBehaviour
                     {
                         {
                             string[] hh = glist[l].Split(':');
-                            if (hh.Length>=4)
+                            if (hh.Length>=5)
                             {
                                 int i = -1;
                                 Int32.TryParse(hh[0], out i);
@@ -613,8 +613,8 @@ public class theplaning : MonoBehaviour
                             {
                                 int poss = cloud.getroomposfromid(cloud.p_shows[ids[n]].room);
                                 int posb = cloud.getroomposfromid(cloud.p_shows[ids[m]].room);
-                                string addrssa = cloud.p_rooms[poss].postaladdress;
-                                string addrssb = cloud.p_rooms[posb].postaladdress;
+                                string addrssa = poss>=0 ? cloud.p_rooms[poss].postaladdress : "";
+                                string addrssb = posb>=0 ? cloud.p_rooms[posb].postaladdress : "";
                                 if (addrssa!=addrssb)
                                 {
                                     string peoples2 = cloud.p_shows[ids[m]].peoples;
@@ -627,7 +627,7 @@ public class theplaning : MonoBehaviour
                                             for (int l2 = 0; l2<glist2.Length; l2++)
                                             {
                                                 string[] hh2 = glist2[l2].Split(':');
-                                                if (hh[0]==hh2[0])
+                                                if (hh[0]==hh2[0] && hh.Length>=4)
                                                 {
                                                     int i = -1;
                                                     Int32.TryParse(hh[0], out i);

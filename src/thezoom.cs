@@ -56,8 +56,8 @@ public class thezoom : MonoBehaviour
                         {
                             Vector2 sz = thecanvas[n].GetComponent<CanvasScaler>().referenceResolution;
                             {
-                                sz.x += 100.0f/distzoom;
-                                sz.y += 100.0f/distzoom;
+                                sz.x /= distzoom;
+                                sz.y /= distzoom;
                             }
                             thecanvasextent[n] = new Vector2(sz.x, sz.y);
                             thecanvas[n].GetComponent<CanvasScaler>().referenceResolution = sz;
@@ -73,8 +73,8 @@ public class thezoom : MonoBehaviour
                             Vector2 sz = thecanvas[n].GetComponent<CanvasScaler>().referenceResolution;
                             if (sz.x>400)
                             {
-                                sz.x -= distzoom*100.0f;
-                                sz.y -= distzoom*100.0f;
+                                sz.x /= distzoom;
+                                sz.y /= distzoom;
                             }
                             thecanvasextent[n] = new Vector2(sz.x, sz.y);
                             thecanvas[n].GetComponent<CanvasScaler>().referenceResolution = sz;

@@ -106,6 +106,24 @@ public class planning
         Assert.Equal(day(12).ToString("D", new System.Globalization.CultureInfo("fr-FR")), plan.curdaytxt.text);
     }
 
+    // On the 16th: a crew entry without its confirmation, entries ending with a separator, and a room not in the list.
+    [Fact]
+    public void short_crew_entries_and_an_unknown_room_leave_the_checks_whole()
+    {
+        int jean = fixture.post("users", "{\"firstname\":\"Jean\",\"lastname\":\"Roy\"}");
+        show("Andromaque", day(16, 10), 0, 90, "");
+        show("Britannicus", day(16, 15), fixture.post("rooms", "{\"shortname\":\"TR\",\"postaladdress\":\"3 rue C\"}"), 90, jean + ":2:150:Comédien:1;");
+        show("Bérénice", day(16, 20), fixture.post("rooms", "{\"shortname\":\"TN\",\"postaladdress\":\"4 rue D\"}"), 90, jean + ":2:150:Régisseur;");
+        mainplanning.pleaserefresh = 1;
+        fixture.until(() => cell(16).infos.text.Length > 0);
+        cell(16).onclick();
+        List<string> m = messages();
+        Assert.Equal(3, m.Count);
+        Assert.Equal(" 10:00 Andromaque (90min)\n", m[0]);
+        Assert.EndsWith("\n  <color=red>Jean Roy (équipier à deux endroits différents)</color>", m[1]);
+        Assert.Equal("TN 20:00 Bérénice (90min)  <size=12>Jean Roy (régisseur)</size>\n  <color=red>Jean Roy (équipier à deux endroits différents)</color>", m[2]);
+    }
+
     [Fact]
     public void add_a_calendar_event_from_a_day()
     {
@@ -202,19 +220,21 @@ public class planning
         tz.zoomin();
         Loop.RunFrame();
         Assert.Equal(start.x + 100, cs.referenceResolution.x);
-        Input.touches = new[] { new Touch { position = new Vector2(0, 0) }, new Touch { position = new Vector2(100, 0) } };
+        Input.touches = new[] { new Touch { position = new Vector2(0, 0) }, new Touch { position = new Vector2(64, 0) } };
         Loop.RunFrame();
-        Input.touches = new[] { new Touch { position = new Vector2(0, 0), phase = TouchPhase.Moved }, new Touch { position = new Vector2(200, 0), phase = TouchPhase.Moved } };
+        Input.touches = new[] { new Touch { position = new Vector2(0, 0), phase = TouchPhase.Moved }, new Touch { position = new Vector2(80, 0), phase = TouchPhase.Moved } };
+        Loop.RunFrame();
+        Input.touches = new[] { new Touch { position = new Vector2(0, 0), phase = TouchPhase.Moved }, new Touch { position = new Vector2(100, 0), phase = TouchPhase.Moved } };
         Loop.RunFrame();
         Input.touches = new Touch[0];
         Loop.RunFrame();
-        Assert.Equal(start.x - 100, cs.referenceResolution.x);
+        Assert.Equal((start.x + 100) / 1.5625f, cs.referenceResolution.x);
         Assert.False(tz.transform.GetChild(0).gameObject.activeSelf);
         fixture.scene(scenes.planning);
-        Assert.Equal((start.x - 100, start.y - 100), (fixture.find<CanvasScaler>("Canvas").referenceResolution.x, fixture.find<CanvasScaler>("Canvas").referenceResolution.y));
+        Assert.Equal(((start.x + 100) / 1.5625f, (start.y + 100) / 1.5625f), (fixture.find<CanvasScaler>("Canvas").referenceResolution.x, fixture.find<CanvasScaler>("Canvas").referenceResolution.y));
         Screen.orientation = ScreenOrientation.Portrait;
         Loop.RunFrame();
         Screen.orientation = ScreenOrientation.LandscapeLeft;
-        Assert.Equal((start.x - 100, 600f), (fixture.find<CanvasScaler>("Canvas").referenceResolution.x, fixture.find<CanvasScaler>("Canvas").referenceResolution.y));
+        Assert.Equal(((start.x + 100) / 1.5625f, 600f), (fixture.find<CanvasScaler>("Canvas").referenceResolution.x, fixture.find<CanvasScaler>("Canvas").referenceResolution.y));
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using TMPro;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -34,10 +35,10 @@ public class stats
         st = fixture.find<stats2>("stats");
     }
 
-    string report(stattypes type, string show = "")
+    string report(stattypes type, string show = "", string start = "10/12/2026 00:00:00", string end = "12/12/2026 23:59:59")
     {
-        st.startdatefilter.text = "10/12/2026 00:00:00";
-        st.enddatefilter.text = "12/12/2026 23:59:59";
+        st.startdatefilter.text = start;
+        st.enddatefilter.text = end;
         st.showfilter.text = show;
         st.type.value = (int)type;
         st.results.text = "";
@@ -66,6 +67,21 @@ public class stats
         Assert.EndsWith("Total:  Montant TTC=127, Nb places=6</color>", r);
     }
 
+    // A concert with two seat categories at 0% VAT, sold on the 11th.
+    [Fact]
+    public void journal_without_dates_runs_from_the_first_sale_to_today_counting_every_category_at_any_rate()
+    {
+        int concert = fixture.post("shows", "{\"showname\":\"Concert\",\"dt\":\"2026-12-13T18:00:00\",\"room\":0,\"prices\":\"Salle:20:Plein:0;Balcon:10:Plein:0\",\"tva\":\"0\",\"capacity\":\"Salle:100;Balcon:40\"}");
+        fixture.post("reserves", "{\"showid\":" + concert + ",\"date\":\"2026-12-11T15:00:00\",\"types\":\"1;2\",\"printed\":\"1;2\"}");
+        string r = null;
+        Assert.True(Task.Run(() => r = report(stattypes.journal, "", "", "")).Wait(30000), "the days have no end");
+        Assert.StartsWith("En cours...\n<color=black>" + new DateTime(2026, 12, 10).ToString("D") + " Montant TTC=67, Nb places=3", r);
+        Assert.Contains(new DateTime(2026, 12, 11).ToString("D") + " Montant TTC=100, Nb places=6", r);
+        Assert.Contains(DateTime.Today.ToString("D") + " Montant TTC=", r);
+        Assert.DoesNotContain(DateTime.Today.AddDays(1).ToString("D"), r);
+        Assert.EndsWith("Total:  Montant TTC=167, Nb places=9</color>", r);
+    }
+
     [Fact]
     public void facturation_per_show_and_totals()
     {
@@ -79,6 +95,15 @@ public class stats
         Assert.Contains("Moyenne nombre de places par spectacle: 3</color>\n<color=black>Total global HT: 107.21€</color>\n<color=black>Moyenne prix des places HT: 17.87€", r);
         Assert.Contains("Total global TTC: 127.00€", r);
         Assert.EndsWith("Total global TVA : 19.79€</color>\nTotal global tva à 20.00% 19.17€\nTotal global tva à 5.50% 0.63€\nFait!", r);
+        // A recital with two seat categories at 0% VAT, in a room that is not in the list.
+        int recital = fixture.post("shows", "{\"showname\":\"Récital\",\"dt\":\"2026-12-11T20:00:00\",\"room\":0,\"prices\":\"Salle:20:Plein:0;Balcon:10:Plein:0\",\"tva\":\"0\",\"capacity\":\"Salle:100;Balcon:40\"}");
+        fixture.post("reserves", "{\"showid\":" + recital + ",\"date\":\"2026-12-11T15:00:00\",\"types\":\"1;2\",\"printed\":\"1;2\"}");
+        r = report(stattypes.facturation, "Récital");
+        Assert.Contains("<color=black>1 Récital  11/12/2026 20:00:00</color>", r);
+        Assert.Contains("Tva à 0.00% HT:40.00 TVA:0.00€ TTC:40.00€</color>\nTotaux HT:40.00€ TTC:40.00€ TVA:0.00€", r);
+        Assert.Contains("Moyenne nombre de places par spectacle: 3</color>\n<color=black>Total global HT: 40.00€</color>\n<color=black>Moyenne prix des places HT: 13.33€", r);
+        st.roomfilter.text = "PP";
+        Assert.StartsWith("2 spectacle(s)", report(stattypes.facturation));
     }
 
     [Fact]
