@@ -337,6 +337,12 @@ public class stats2 : MonoBehaviour
                     for (int jres = 0; jres < cloud.p_reserves.Count; jres++) if (cloud.p_reserves[jres].date < startcountdate) startcountdate = cloud.p_reserves[jres].date.Date;
                     endcountdate = startcountdate + new TimeSpan(23, 59, 59);
                 }
+                string[] catands = new string[0];
+                for (int c = 0; c < showposs.Count; c++)
+                {
+                    string[] showcatands = reservelist.getcapacity(cloud, cloud.p_shows[showposs[c]].id).Split(';');
+                    if (showcatands.Length > catands.Length) catands = showcatands;
+                }
                 while(startcountdate<enddate)
                 {
                     int countthisday = 0;
@@ -344,12 +350,6 @@ public class stats2 : MonoBehaviour
                     List<int> reservesposthisday = new List<int>();
                     List<uint> totalnbs = new List<uint>();
                     List<double> totalamounts = new List<double>();
-                    string[] catands = new string[0];
-                    for (int c = 0; c < showposs.Count; c++)
-                    {
-                        string[] showcatands = reservelist.getcapacity(cloud, cloud.p_shows[showposs[c]].id).Split(';');
-                        if (showcatands.Length > catands.Length) catands = showcatands;
-                    }
                     for (int c = 0; c < catands.Length; c++)
                     {
                         totalamounts.Add(0.0); totalnbs.Add(0);
