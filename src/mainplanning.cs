@@ -181,15 +181,14 @@ public class mainplanning : MonoBehaviour
     void Update()
     {
 
-        if (Screen.orientation == (ScreenOrientation.LandscapeLeft) || Screen.orientation == (ScreenOrientation.LandscapeRight))
+        if (Screen.orientation == ScreenOrientation.LandscapeLeft || Screen.orientation == ScreenOrientation.LandscapeRight)
         {
-            Vector2 pp=tz.getcanvasxetents(cs.GetComponent<Canvas>());
-            cse =new Vector2(pp.x,pp.y);
-            cs.referenceResolution =new Vector2(cse.x,cse.y);
+            cse =tz.getcanvasextents(cs.GetComponent<Canvas>());
+            cs.referenceResolution =cse;
         }
         else
         {
-            Vector2 pp=tz.getcanvasxetents(cs.GetComponent<Canvas>());
+            Vector2 pp=tz.getcanvasextents(cs.GetComponent<Canvas>());
             cse =new Vector2(pp.x/2.0f,pp.y);
             cs.referenceResolution =new Vector2(cse.x*2,600);
         }

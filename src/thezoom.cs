@@ -19,7 +19,7 @@ public class thezoom : MonoBehaviour
     {
         thecanvasextent = new Vector2[thecanvas.Length];
         for (int n = 0; n<thecanvas.Length; n++)
-            thecanvasextent[n] = new Vector2(thecanvas[n].GetComponent<CanvasScaler>().referenceResolution.x, thecanvas[n].GetComponent<CanvasScaler>().referenceResolution.y);
+            thecanvasextent[n] = thecanvas[n].GetComponent<CanvasScaler>().referenceResolution;
         loadzoom();
     }
 
@@ -59,7 +59,7 @@ public class thezoom : MonoBehaviour
                                 sz.x /= distzoom;
                                 sz.y /= distzoom;
                             }
-                            thecanvasextent[n] = new Vector2(sz.x, sz.y);
+                            thecanvasextent[n] = sz;
                             thecanvas[n].GetComponent<CanvasScaler>().referenceResolution = sz;
                             zoomchanged = true;
                         }
@@ -76,7 +76,7 @@ public class thezoom : MonoBehaviour
                                 sz.x /= distzoom;
                                 sz.y /= distzoom;
                             }
-                            thecanvasextent[n] = new Vector2(sz.x, sz.y);
+                            thecanvasextent[n] = sz;
                             thecanvas[n].GetComponent<CanvasScaler>().referenceResolution = sz;
                             zoomchanged = true;
                         }
@@ -97,7 +97,7 @@ public class thezoom : MonoBehaviour
         lasttouchcount = Input.touchCount;
     }
 
-    public Vector2 getcanvasxetents(Canvas cv)
+    public Vector2 getcanvasextents(Canvas cv)
     {
         for (int n = 0; n<thecanvasextent.Length; n++)
         {
@@ -120,7 +120,7 @@ public class thezoom : MonoBehaviour
                 sz.x -= 100;
                 sz.y -= 100;
             }
-            thecanvasextent[n] = new Vector2(sz.x, sz.y);
+            thecanvasextent[n] = sz;
             thecanvas[n].GetComponent<CanvasScaler>().referenceResolution = sz;
         }
         savezoom();
@@ -134,7 +134,7 @@ public class thezoom : MonoBehaviour
             Vector2 sz = thecanvas[n].GetComponent<CanvasScaler>().referenceResolution;
             sz.x += 100;
             sz.y += 100;
-            thecanvasextent[n] = new Vector2(sz.x, sz.y);
+            thecanvasextent[n] = sz;
             thecanvas[n].GetComponent<CanvasScaler>().referenceResolution = sz;
         }
         savezoom();
@@ -157,7 +157,7 @@ public class thezoom : MonoBehaviour
             Vector2 sz = thecanvas[n].GetComponent<CanvasScaler>().referenceResolution;
             sz.x = PlayerPrefs.GetFloat(SceneManager.GetActiveScene().name + n.ToString() + "zoomx", sz.x);
             sz.y = PlayerPrefs.GetFloat(SceneManager.GetActiveScene().name + n.ToString() + "zoomy", sz.y);
-            thecanvasextent[n] = new Vector2(sz.x, sz.y);
+            thecanvasextent[n] = sz;
             thecanvas[n].GetComponent<CanvasScaler>().referenceResolution = sz;
         }
     }
