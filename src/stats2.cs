@@ -146,7 +146,7 @@ public class stats2 : MonoBehaviour
     
     string paded(string s,int length)
     {
-        while (s.Length > length)
+        if (s.Length > length)
         {
             return s.Substring(0, length);
         }
@@ -361,10 +361,10 @@ public class stats2 : MonoBehaviour
                             reservesposthisday.Add(cloud.getreserveposfromid(cloud.p_reserves[jres].id));
                         }
                     }
-                    double x0 = 0; double x1 = 0; double x2 = 0; double x3 = 0; List<double> x4 = new List<double>(); List<double> x5 = new List<double>();
+                    double totalht = 0; double afacturerpartage50 = 0; double totalttc = 0; double totaltva = 0; List<double> _ttva = new List<double>(); List<double> tva = new List<double>();
                     if (reservesposthisday.Count > 0)
-                    showstatforthesereservesposs(ref x4, ref x5, out x3, out x2, out x1, out x0, reservesposthisday, ref totalnbs, ref totalamounts, catands);
-                    totalmttcthisday += x2;
+                    showstatforthesereservesposs(ref _ttva, ref tva, out totaltva, out totalttc, out afacturerpartage50, out totalht, reservesposthisday, ref totalnbs, ref totalamounts, catands);
+                    totalmttcthisday += totalttc;
                     for (int c = 0; c < totalnbs.Count; c++) countthisday += (int)totalnbs[c];
                     bigtotalmttc += totalmttcthisday;
                     bigtotaln += countthisday;
@@ -473,14 +473,14 @@ public class stats2 : MonoBehaviour
                     int lastday = -1;
                     int lastmonth = -1;
                     int lastyear = -1;
-                    int funusrpos = cloud.getuserposfromid(usrlist[j]);
+                    int usrpos = cloud.getuserposfromid(usrlist[j]);
                     if (type.value == (int)stattypes.staffhours)
                     {
-                        results.text += "\n\n" + (j + 1) + " " + cloud.p_users[funusrpos].firstname + " " + cloud.p_users[funusrpos].lastname;
+                        results.text += "\n\n" + (j + 1) + " " + cloud.p_users[usrpos].firstname + " " + cloud.p_users[usrpos].lastname;
                     }
                     else
                     {
-                        results.text += "\n\n<color=black>" + (j + 1) + " " + cloud.p_users[funusrpos].firstname + " " + cloud.p_users[funusrpos].lastname + "</color>";
+                        results.text += "\n\n<color=black>" + (j + 1) + " " + cloud.p_users[usrpos].firstname + " " + cloud.p_users[usrpos].lastname + "</color>";
                     }
                     for (int jshp = 0; jshp < showposs.Count; jshp++)
                     {
@@ -640,7 +640,7 @@ public class stats2 : MonoBehaviour
                                     if (sparts.Length >= 4)
                                     {
                                         double adepenser;
-                                        double.TryParse(sparts[0].Replace(',', '.'), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out adepenser);
+                                        double.TryParse(sparts[0].Replace(',', '.'), NumberStyles.Any, CultureInfo.InvariantCulture, out adepenser);
                                         int mpid = -1;
                                         int.TryParse(sparts[1], out mpid);
                                         int pmpos = 0;
@@ -842,13 +842,13 @@ public class stats2 : MonoBehaviour
                     if (ntva[i] > 0)
                     {
                         string catcap = allprices[i].Split(':')[0];
-                        if (double.TryParse(allprices[i].Split(':')[1].Replace(',', '.'), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out double price))
+                        if (double.TryParse(allprices[i].Split(':')[1].Replace(',', '.'), NumberStyles.Any, CultureInfo.InvariantCulture, out double price))
                         {
                             if (int.TryParse(allprices[i].Split(':')[3], out int tva0))
                             {
                                 if (tva0 >= 0 && tva0 < alltvas.Length)
                                 {
-                                    if (double.TryParse(alltvas[tva0].Replace(',', '.'), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out double tvarate))
+                                    if (double.TryParse(alltvas[tva0].Replace(',', '.'), NumberStyles.Any, CultureInfo.InvariantCulture, out double tvarate))
                                     {
                                         int jpl = 0;
                                         for (; jpl < tvars.Count; jpl++)
@@ -907,7 +907,7 @@ public class stats2 : MonoBehaviour
         {
             if (ntvas[j] > 0)
             {
-                totaltxt += "\n" + ntvas[j].ToString() + " Ticket(s) " + tvars[j] + " " + (tvapers[j]).ToString() + "€ Tva " + ttvas[j].ToString() + "%";
+                totaltxt += "\n" + ntvas[j].ToString() + " Ticket(s) " + tvars[j] + " " + tvapers[j].ToString() + "€ Tva " + ttvas[j].ToString() + "%";
                 for (int tpos = 0; tpos < tvasperdistinct.Count; tpos++)
                 {
                     if (tvasperdistinct[tpos] == ttvas[j])
@@ -932,7 +932,7 @@ public class stats2 : MonoBehaviour
             if (totalnbs[i] > 0)
             {
                 string[] c = catandcaps[i].Split(':');
-                totaltxt += "\n" + totalnbs[i].ToString() + " " + (c[0]) + " " + (totalamounts[i]).ToString("0.00") + "€ Moyenne prix:" + (totalamounts[i] / totalnbs[i]).ToString("0.00") + "€";
+                totaltxt += "\n" + totalnbs[i].ToString() + " " + c[0] + " " + totalamounts[i].ToString("0.00") + "€ Moyenne prix:" + (totalamounts[i] / totalnbs[i]).ToString("0.00") + "€";
             }
         }
         if (!nortf)
@@ -973,8 +973,8 @@ public class stats2 : MonoBehaviour
             totaltxt += "</color>";
         }
         totalht = totalntva;
-        totaltxt += "\nTotaux HT:" + (totalntva).ToString("0.00") + "€ TTC:" + totalttc.ToString("0.00") + "€ TVA:" + (totaltva0).ToString("0.00") + "€";
-        totaltva = (totaltva0);
+        totaltxt += "\nTotaux HT:" + totalntva.ToString("0.00") + "€ TTC:" + totalttc.ToString("0.00") + "€ TVA:" + totaltva0.ToString("0.00") + "€";
+        totaltva = totaltva0;
         double astpcnvap = 0;
         double droitsap = 0;
         double totalht_astpcnv = 0;
@@ -1009,12 +1009,12 @@ public class stats2 : MonoBehaviour
             afacturerpartage50 = totalht_droits;
             if(frais>0)
             {
-                totaltxt += "\nPour info, si partage (50%): " + (totalht_droits).ToString("0.00") + "€ +" + frais.ToString("0.00") + "€ (frais) = " + (totalht_droits+frais).ToString("0.00") + "€";
+                totaltxt += "\nPour info, si partage (50%): " + totalht_droits.ToString("0.00") + "€ +" + frais.ToString("0.00") + "€ (frais) = " + (totalht_droits+frais).ToString("0.00") + "€";
                 afacturerpartage50 = totalht_droits + frais;
             }
             else
             {
-                totaltxt += "\nPour info, si partage (50%): " + (totalht_droits).ToString("0.00") + "€";
+                totaltxt += "\nPour info, si partage (50%): " + totalht_droits.ToString("0.00") + "€";
                 afacturerpartage50 = totalht_droits;
             }
             
