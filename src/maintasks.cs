@@ -90,7 +90,7 @@ public class maintasks : MonoBehaviour
         userids2.Add(-2);
         for (i = 0; i < cloud.p_users.Count; i++)
         {
-            if ((pcloud.checkstatus(cloud.p_users[i].status, new string[] { "ADMIN" })))
+            if (pcloud.checkstatus(cloud.p_users[i].status, new string[] { "ADMIN" }))
             {
                 userids2.Add(cloud.p_users[i].id);
                 option = new TMP_Dropdown.OptionData(cloud.p_users[i].firstname + " " + cloud.p_users[i].lastname);
@@ -107,7 +107,7 @@ public class maintasks : MonoBehaviour
         userids.Add(-1);
         for (i = 0; i < cloud.p_users.Count; i++)
         {
-            if ((pcloud.checkstatus(cloud.p_users[i].status, new string[] { "ADMIN" })))
+            if (pcloud.checkstatus(cloud.p_users[i].status, new string[] { "ADMIN" }))
             {
                 userids.Add(cloud.p_users[i].id);
                 option = new TMP_Dropdown.OptionData(cloud.p_users[i].firstname + " " + cloud.p_users[i].lastname);
@@ -168,13 +168,13 @@ public class maintasks : MonoBehaviour
                         freeze = false;
                         switch (status) {
                             case 0:
-                                tr.bkg.color = new Color32((byte)87, (byte)189, (byte)197, (byte)100);
+                                tr.bkg.color = new Color32(87, 189, 197, 100);
                                 break;
                             case 1:
-                                tr.bkg.color = new Color32((byte)197, (byte)163, (byte)87, (byte)100);
+                                tr.bkg.color = new Color32(197, 163, 87, 100);
                                 break;
                             case 2:
-                                tr.bkg.color = new Color32((byte)87, (byte)197, (byte)125, (byte)100);
+                                tr.bkg.color = new Color32(87, 197, 125, 100);
                                 break;
                             default:
                                 break;

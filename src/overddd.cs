@@ -28,11 +28,11 @@ public class overddd : MonoBehaviour
                 if(dd.transform.childCount >= 5)
                 {
                     pleaseinitddpos = false;
-                    RectTransform rt = transform.GetChild(0).gameObject.transform.GetChild(0).gameObject.GetComponent<RectTransform>();
+                    RectTransform rt = transform.GetChild(0).GetChild(0).GetComponent<RectTransform>();
 
 
-                    float offset = (rt.sizeDelta.y / ((float)count));
-                    float pos = (dd.value * (offset + 10f));
+                    float offset = rt.sizeDelta.y / count;
+                    float pos = dd.value * (offset + 10f);
                     rt.position = new Vector2(rt.position.x, rt.position.y + pos);
 
                 }
