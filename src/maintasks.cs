@@ -17,7 +17,7 @@ public class maintasks : MonoBehaviour
 
     List<int> userids;
 
-    List<int> userids2;
+    List<int> filteruserids;
 
     public TMP_Dropdown ddcreatedbyfilter;
     public TMP_Dropdown ddprocessedbyfilter;
@@ -85,14 +85,14 @@ public class maintasks : MonoBehaviour
         menuOptions.Add(option);
         option = new TMP_Dropdown.OptionData("aucun filtre");
         menuOptions.Add(option);
-        userids2 = new List<int>();
-        userids2.Add(-1);
-        userids2.Add(-2);
+        filteruserids = new List<int>();
+        filteruserids.Add(-1);
+        filteruserids.Add(-2);
         for (i = 0; i < cloud.p_users.Count; i++)
         {
             if (pcloud.checkstatus(cloud.p_users[i].status, new string[] { "ADMIN" }))
             {
-                userids2.Add(cloud.p_users[i].id);
+                filteruserids.Add(cloud.p_users[i].id);
                 option = new TMP_Dropdown.OptionData(cloud.p_users[i].firstname + " " + cloud.p_users[i].lastname);
                 menuOptions.Add(option);
             }
@@ -134,7 +134,7 @@ public class maintasks : MonoBehaviour
             {
                 if (((ddcreatedbyfilter.value != 0) || (cloud.p_tasks[i].creatorid == login.loginid)) && ((ddprocessedbyfilter.value != 0) || (cloud.p_tasks[i].workerid == login.loginid)))
                 {
-                    if (((ddcreatedbyfilter.value < 2) || (cloud.p_tasks[i].creatorid == userids2[ddcreatedbyfilter.value])) &&((ddprocessedbyfilter.value < 2) || (cloud.p_tasks[i].workerid == userids2[ddprocessedbyfilter.value])))
+                    if (((ddcreatedbyfilter.value < 2) || (cloud.p_tasks[i].creatorid == filteruserids[ddcreatedbyfilter.value])) &&((ddprocessedbyfilter.value < 2) || (cloud.p_tasks[i].workerid == filteruserids[ddprocessedbyfilter.value])))
                     {
 
                         GameObject go = Instantiate(taskmodel, taskparent.transform);

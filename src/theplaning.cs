@@ -123,10 +123,10 @@ public class theplaning : MonoBehaviour
     {
         CultureInfo ci = new CultureInfo("fr-FR");
         curdaytxt.text = dt.ToString("D", ci);
-        int goo;
-        for (goo = messparent.transform.childCount-1; goo>=0; goo--)
+        int i;
+        for (i = messparent.transform.childCount-1; i>=0; i--)
         {
-            Destroy(messparent.transform.GetChild(goo).gameObject);
+            Destroy(messparent.transform.GetChild(i).gameObject);
         }
         if (dt!=DateTime.MinValue)
         {
@@ -138,14 +138,14 @@ public class theplaning : MonoBehaviour
             string[] h = checks.Split('\n');
             if (goids.Count<g.Length)
                 return;
-            for (goo = 0; goo<g.Length; goo++)
+            for (i = 0; i<g.Length; i++)
             {
-                GameObject goood = GameObject.Instantiate(messmodel, messparent.transform);
-                goood.SetActive(true);
-                TMP_Text tt = goood.GetComponent<messref>().messtxt;
-                goood.GetComponent<messref>().pos = goo;
-                goood.GetComponent<messref>().showid = goids[goo];
-                tt.text = g[goo] + "\n" + h[goo];
+                GameObject goo = GameObject.Instantiate(messmodel, messparent.transform);
+                goo.SetActive(true);
+                TMP_Text tt = goo.GetComponent<messref>().messtxt;
+                goo.GetComponent<messref>().pos = i;
+                goo.GetComponent<messref>().showid = goids[i];
+                tt.text = g[i] + "\n" + h[i];
             }
         }
     }
@@ -199,16 +199,16 @@ public class theplaning : MonoBehaviour
     public void refresh()
     {
         curdaytxt.text = "";
-        int goo;
-        for (goo = messparent.transform.childCount-1; goo>=0; goo--)
+        int i;
+        for (i = messparent.transform.childCount-1; i>=0; i--)
         {
-            Destroy(messparent.transform.GetChild(goo).gameObject);
+            Destroy(messparent.transform.GetChild(i).gameObject);
         }
         if (rows!=null)
         {
-            for (goo = 0; goo<rows.Count; goo++)
+            for (i = 0; i<rows.Count; i++)
             {
-                Destroy(rows[goo]);
+                Destroy(rows[i]);
             }
         }
         rows = new List<GameObject>();
@@ -611,9 +611,9 @@ public class theplaning : MonoBehaviour
                         if (m!=n)
                         {
                             {
-                                int poss = cloud.getroomposfromid(cloud.p_shows[ids[n]].room);
+                                int posa = cloud.getroomposfromid(cloud.p_shows[ids[n]].room);
                                 int posb = cloud.getroomposfromid(cloud.p_shows[ids[m]].room);
-                                string addrssa = poss>=0 ? cloud.p_rooms[poss].postaladdress : "";
+                                string addrssa = posa>=0 ? cloud.p_rooms[posa].postaladdress : "";
                                 string addrssb = posb>=0 ? cloud.p_rooms[posb].postaladdress : "";
                                 if (addrssa!=addrssb)
                                 {
